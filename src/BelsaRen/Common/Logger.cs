@@ -4,6 +4,7 @@ using log4net.Config;
 using log4net.Core;
 using log4net.Layout;
 using log4net.Util;
+using SharpRaven.Log4Net;
 using System;
 using System.IO;
 using System.Linq;

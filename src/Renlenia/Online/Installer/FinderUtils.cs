@@ -1,3 +1,4 @@
+using BelsaRen.Finder;
 using Renlenia.Online.Installer.Finder;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -8,7 +9,7 @@ namespace Renlenia.Online.Installer
     public static class FinderUtils
     {
         private const string DownloadTimeParamName = "download_time";
-        private const string InstallTimeParamName = "insatll_time";
+        private const string InstallTimeParamName = "install_time";
         private const string FailInfoParamName = "fail_info";
         private const string DeviceUniqueIdParamName = "device_unique_id";
 

@@ -1,3 +1,5 @@
+using BelsaRen.Common;
+using BelsaRen.Utils;
 using log4net;
 using ICSharpCode.SharpZipLib.Zip;
 using SharpRaven;
@@ -289,9 +291,10 @@ namespace Renlenia.Online.Installer
             var entries = subject.Split(',');
             foreach (var entry in entries)
             {
-                if (entry.Trim().StartsWith("CN="))
+                var trimmedEntry = entry.Trim();
+                if (trimmedEntry.StartsWith("CN="))
                 {
-                    return entry.Substring(3).Trim().Equals(Config.DigitalSignatureSigner);
+                    return trimmedEntry.Substring(3).Trim().Equals(Config.DigitalSignatureSigner);
                 }
             }
             return false;

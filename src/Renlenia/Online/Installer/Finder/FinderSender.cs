@@ -1,3 +1,4 @@
+using BelsaRen.Finder;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -151,11 +152,7 @@ namespace Renlenia.Online.Installer.Finder
           {
               // If a step throws, the later fields stay unset.
               message.User = new FinderUser(GetSmBiosUuid());
-              message.Header = new FinderHeader()
-              {
-                  AppVersion = Assembly.GetExecutingAssembly().GetName().Version.ToString(3),
-                  ClientIp = GetIpAddress()
-              };
+              message.Header = new FinderHeader(Assembly.GetExecutingAssembly().GetName().Version.ToString(3), GetIpAddress());
               message.Events = new List<FinderEvent>()
               {
                   finderEvent
