@@ -99,7 +99,7 @@ namespace Renlenia.Online.Installer.Tests
         [Fact]
         public void StartLogFileGetsTheFormsInfoLines()
         {
-            Logger.ConfigureFileAppender(Config.InstallerLogFile, Config.SentryDsn);
+            ConfigureLogging();
             using (new InstallerForm())
             {
             }

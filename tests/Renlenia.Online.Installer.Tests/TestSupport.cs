@@ -1,3 +1,4 @@
+using BelsaRen.Common;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -87,6 +88,18 @@ namespace Renlenia.Online.Installer.Tests
 
     public static class FormDriver
     {
+        private static bool _loggingConfigured;
+
+        /// <summary>
+        /// Configures logging once, as the start does.
+        /// </summary>
+        public static void ConfigureLogging()
+        {
+            if (_loggingConfigured) return;
+            Logger.ConfigureFileAppender(Config.InstallerLogFile, Config.SentryDsn);
+            _loggingConfigured = true;
+        }
+
         public static T Control<T>(Form form, string name) where T : Control
         {
             return (T)form.Controls[name];

@@ -179,6 +179,13 @@ namespace Renlenia.Online.Installer
 
             if (e.Error != null)
             {
+                if (e.Error is WebException webEx && webEx.Status == WebExceptionStatus.TrustFailure)
+                {
+                    // As for the installer download: an https certificate error downgrades to http.
+                    Log.Warn("SSL error detected, switching the cef download url to HTTP...", e.Error);
+                    DownloadCef(false);
+                    return;
+                }
                 FinderUtils.SendDownloadFailedEventAsync(e.Error.Message);
                 Log.Error("Downloading cef package failed", e.Error);
                 return;
