@@ -18,6 +18,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using Application = System.Windows.Application;
 using FontFamily = System.Windows.Media.FontFamily;
+using Localization = BelsaRen.Common.Localization;
 using MessageBox = System.Windows.MessageBox;
 
 namespace BelsaRen

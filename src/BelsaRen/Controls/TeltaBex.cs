@@ -416,6 +416,19 @@ namespace BelsaRen.Controls
             return result;
         }
     }
+    /// <summary>
+    /// How RenleniaLayout places its children; None stacks every child over the whole panel.
+    /// </summary>
+    public enum NutLayoutMode
+    {
+        None,
+        Horizontal,
+        Vertical,
+        Grid,
+        Column,
+        Flow,
+        FlowBest
+    }
     public class SlideCollection : System.Collections.ObjectModel.ObservableCollection<System.Windows.FrameworkElement>
     {
         public SlideCollection() { }
@@ -541,6 +554,34 @@ namespace BelsaRen.Controls.Binder
             // A null action makes Execute do nothing.
             if (action != null)
                 action();
+        }
+    }
+    /// <summary>
+    /// A command whose action and predicate take the command parameter as T; a parameter that is
+    /// not a T is passed as default(T).
+    /// </summary>
+    [System.Diagnostics.DebuggerNonUserCode]
+    public class Command<T> : BelsaRen.Controls.Binder.CommandBase
+    {
+        private readonly System.Func<T, bool> canAction;
+        private readonly System.Action<T> action;
+        public Command(System.Action<T> action)
+        {
+            this.action = action;
+        }
+        public Command(System.Action<T> action, System.Func<T, bool> canAction)
+        {
+            this.action = action;
+            this.canAction = canAction;
+        }
+        public override bool CanExecute(object parameter)
+        {
+            return canAction == null || canAction(parameter is T value ? value : default(T));
+        }
+        public override void Execute(object parameter)
+        {
+            if (action != null)
+                action(parameter is T value ? value : default(T));
         }
     }
     [System.Diagnostics.DebuggerNonUserCode]
