@@ -565,10 +565,6 @@ namespace BelsaRen.Controls.Binder
     {
         private readonly System.Func<T, bool> canAction;
         private readonly System.Action<T> action;
-        public Command(System.Action<T> action)
-        {
-            this.action = action;
-        }
         public Command(System.Action<T> action, System.Func<T, bool> canAction)
         {
             this.action = action;
