@@ -121,9 +121,7 @@ namespace Renlenia.Online.Installer.Tests
 
         public static object Call(object target, string method, params object[] args)
         {
-            var type = target as Type ?? target.GetType();
-            var flags = BindingFlags.NonPublic | BindingFlags.Public | (target is Type ? BindingFlags.Static : BindingFlags.Instance);
-            return type.GetMethod(method, flags).Invoke(target is Type ? null : target, args);
+            return target.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(target, args);
         }
 
         public static object Field(object target, string name)
