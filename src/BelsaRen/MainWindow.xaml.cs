@@ -217,9 +217,12 @@ namespace BelsaRen
                 {
                     DisplayErrorStatus(string.Format(Localization.DownloadFailed,
                         Localization.NetWorkDisconnected));
-                    btnAction.Visibility = Visibility.Visible;
-                    btnAction.Content = Localization.RetryButtonText;
-                    btnAction.Tag = ActionType.RetryDownload;
+                    Dispatcher.BeginInvoke(new System.Windows.Forms.MethodInvoker(() =>
+                    {
+                        btnAction.Visibility = Visibility.Visible;
+                        btnAction.Content = Localization.RetryButtonText;
+                        btnAction.Tag = ActionType.RetryDownload;
+                    }));
                 }
             }
             else
