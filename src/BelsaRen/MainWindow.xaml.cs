@@ -93,6 +93,7 @@ namespace BelsaRen
         private void StartDownload(bool useHttps = true)
         {
             _downloadStopwatch.Start();
+            _startedAt = default(DateTime);
             btnAction.Visibility = Visibility.Hidden;
             progressBar.IsIndeterminate = false;
             progressBar.Value = progressBar.Minimum;
@@ -113,6 +114,7 @@ namespace BelsaRen
             if (_isDeployingWebView2)
                 return;
             _isDeployingWebView2 = true;
+            _manualResetEvent.Reset();
             _webView2DownloadStopwatch.Start();
             _webView2RuntimeDirPath = Path.Combine(
                 Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
@@ -157,6 +159,8 @@ namespace BelsaRen
         {
             using (_webClient)
             {
+                _webClient.DownloadProgressChanged -= DownloadProgressChanged;
+                _webClient.DownloadFileCompleted -= DownloadInstallFileCompleted;
                 _webClient.DownloadProgressChanged += DownloadProgressChanged;
                 _webClient.DownloadFileCompleted += DownloadInstallFileCompleted;
                 _webClient.DownloadFileAsync(url, targetFilePath);
@@ -177,12 +181,14 @@ namespace BelsaRen
             if (e.Cancelled)
             {
                 _isDeployingWebView2 = false;
+                _manualResetEvent.Set();
                 Log.Info("User canceled the WebView2 Runtime download.");
                 return;
             }
             if (e.Error != null)
             {
                 _isDeployingWebView2 = false;
+                _manualResetEvent.Set();
                 FinderUtils.SendDownloadFailedEventAsync($"Downloading WebView2 failed: {e.Error.Message}");
                 Log.Error($"Downloading WebView2 Runtime failed", e.Error);
             }
@@ -340,7 +346,7 @@ namespace BelsaRen
                     var code = proc.ExitCode;
                     Log.Info($"Install process exit with code: {code}");
                     _installStopwatch.Stop();
-                    if (code == 0)
+                    if (code == 0 || code == 3010) // ERROR_SUCCESS_REBOOT_REQUIRED: installed, a restart completes it
                     {
                         if (_shouldDeployWebView2)
                         {
@@ -350,6 +356,9 @@ namespace BelsaRen
                         FinderUtils.SendInstallSuccessEventAsync(Math.Max(_downloadStopwatch.Elapsed.TotalSeconds, _webView2DownloadStopwatch.Elapsed.TotalSeconds),
                             _installStopwatch.Elapsed.TotalSeconds);
                         DisplayFinishStatus();
+                        if (code == 3010)
+                            MessageBoxEx.Alert(this, Localization.ERROR_SUCCESS_REBOOT_REQUIRED, Localization.DialogTitleText,
+                                MessageBoxImage.Information, true);
                     }
                     else
                     {
@@ -585,7 +594,6 @@ namespace BelsaRen
                     _downloadStopwatch.Stop();
                     FinderUtils.SendInstallCancelEventAsync(_downloadStopwatch.Elapsed.TotalSeconds, 0);
                     CancelDownload();
-                    return;
                 }
                 else
                 {

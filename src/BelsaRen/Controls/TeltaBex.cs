@@ -258,14 +258,16 @@ namespace BelsaRen.Controls
             double itemSize = System.Math.Max((result.Width + space) / column, 0d);
             if (isMeasure)
             {
-                // The row count comes from InternalChildren.Count, the total number of children,
-                // not from the index used in Each.
-                double rows = System.Math.Ceiling((double)InternalChildren.Count / column);
+                // The row count comes from the children that Each visits, so a skipped child takes
+                // no row.
+                int count = 0;
+                Each((index, child) => count++);
+                double rows = System.Math.Ceiling((double)count / column);
                 result.Height = System.Math.Max(rows * itemSize - space, 0d);
             }
             Each((index, child) =>
             {
-                double cellSize = itemSize - space;
+                double cellSize = System.Math.Max(itemSize - space, 0d);
                 if (isMeasure)
                     child.Measure(new System.Windows.Size(cellSize, cellSize));
                 else
@@ -480,12 +482,21 @@ namespace BelsaRen.Controls
         /// </summary>
         private void BlankButton_Loaded(object sender, System.Windows.RoutedEventArgs e)
         {
+            if (OwnerWindow != null)
+                OwnerWindow.StateChanged -= OwnerWindow_StateChanged;
             OwnerWindow = System.Windows.Window.GetWindow(this);
             if (OwnerWindow == null)
                 return;
             ResizeMode = OwnerWindow.ResizeMode;
-            // Copies the window state into WindowState so the template can react to it.
-            OwnerWindow.StateChanged += (s, args) => WindowState = OwnerWindow.WindowState;
+            // Copies the window state into WindowState, now and on each change, so the template
+            // can react to it.
+            WindowState = OwnerWindow.WindowState;
+            OwnerWindow.StateChanged += OwnerWindow_StateChanged;
+        }
+
+        private void OwnerWindow_StateChanged(object sender, System.EventArgs e)
+        {
+            WindowState = OwnerWindow.WindowState;
         }
 
         /// <summary>

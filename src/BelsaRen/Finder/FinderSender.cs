@@ -27,6 +27,9 @@ namespace BelsaRen.Finder
 
         private const string ContentType = "application/json";
 
+        private const int MaxRetryCount = 3;
+        private const int RetryDelayMilliseconds = 1000;
+
         // appkey request http header
         private const string AppKeyHeaderName = "X-MCS-AppKey";
         private const string AppKeyHeaderValue = "YOUR_APP_KEY";
@@ -37,10 +40,10 @@ namespace BelsaRen.Finder
 
         /// <summary>
         /// Returns at once and sends on the thread pool. Every failure is logged as a warning and
-        /// swallowed. Only a 429 reply leads to another attempt, which queues a new task with the
-        /// same event and no delay.
+        /// swallowed. Only a 429 reply leads to another attempt, at most MaxRetryCount times, each
+        /// queued with the same event after a longer wait.
         /// </summary>
-        public static void SendEventAsync(FinderEvent finderEvent)
+        public static void SendEventAsync(FinderEvent finderEvent, int retryCount = 0)
         {
             Task.Run(() =>
             {
@@ -53,9 +56,9 @@ namespace BelsaRen.Finder
                         Events = new List<FinderEvent>(1) { finderEvent }
                     }, out var needRetry))
                     {
-                        if (needRetry) // retry
+                        if (needRetry && retryCount < MaxRetryCount) // retry
                         {
-                            SendEventAsync(finderEvent);
+                            Task.Delay(RetryDelayMilliseconds * (retryCount + 1)).ContinueWith(_ => SendEventAsync(finderEvent, retryCount + 1));
                         }
                     }
                 }
@@ -119,6 +122,7 @@ namespace BelsaRen.Finder
             }
 
             int statusCode = (int)response.StatusCode;
+            using (response)
             switch (statusCode)
             {
                 case 200: // OK

@@ -9,8 +9,8 @@ using System.Reflection;
 namespace BelsaRen.Utils
 {
     /// <summary>
-    /// Runs the bundled 7za.exe as a hidden child process. Every failure is logged and swallowed,
-    /// so callers never get an exception or a result.
+    /// Runs the bundled 7za.exe as a hidden child process. Every failure of 7za.exe is logged and
+    /// swallowed, so callers get no result; only a target archive that Zip cannot delete throws.
     /// </summary>
     public static class SevenZipUtils
     {

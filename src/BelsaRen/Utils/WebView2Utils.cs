@@ -7,7 +7,7 @@ namespace BelsaRen.Utils
 {
     public static class WebView2Utils
     {
-        private static readonly ILog Logger = LogManager.GetLogger(typeof(OSInfoUtils));
+        private static readonly ILog Logger = LogManager.GetLogger(typeof(WebView2Utils));
 
         private const string REGISTRY_KEY_HKLM_X64_WEBVIEW2 = @"HKEY_LOCAL_MACHINE\SOFTWARE\WOW6432Node\Microsoft\EdgeUpdate\Clients\{F3017226-FE2A-4295-8BDF-00C3A9A7E4C5}";
         private const string REGISTRY_KEY_HKCU_X64_WEBVIEW2 = @"HKEY_CURRENT_USER\Software\Microsoft\EdgeUpdate\Clients\{F3017226-FE2A-4295-8BDF-00C3A9A7E4C5}";
