@@ -4,6 +4,7 @@ using Renlenia.Online.Installer.Finder;
 using System;
 using System.Collections.Generic;
 using System.Reflection;
+using System.Threading;
 using Xunit;
 
 namespace Renlenia.Online.Installer.Tests
@@ -64,10 +65,14 @@ namespace Renlenia.Online.Installer.Tests
                 Assert.Contains("500", ex.InnerException.Message);
             }
 
-            using (var listener = new ProxyListener((429, ""), (429, ""), (500, "")))
+            // 429 is sent again three times, after a wait, and then given up.
+            using (var listener = new ProxyListener((429, ""), (429, ""), (429, ""), (429, ""), (429, "")))
             {
                 FinderSender.SendEventAsync(new FinderEvent { EventName = "pc_install_start" });
-                Assert.Equal(3, listener.Requests.Count);
+                Assert.Single(listener.Requests);
+                Assert.True(SpinWait.SpinUntil(() => listener.Requests.Count == 4, 15000));
+                Thread.Sleep(1500);
+                Assert.Equal(4, listener.Requests.Count);
             }
         }
 

@@ -23,6 +23,8 @@ namespace Renlenia.Online.Installer.Tests
         [Fact]
         public void StartShowsTitleDownloadsAndRetriesAfterFailure()
         {
+            ConfigureLogging();
+            var logStart = new FileInfo(Config.InstallerLogFile).Length;
             using (var form = new InstallerForm())
             {
                 var status = Control<Label>(form, "lblStatus");
@@ -40,6 +42,9 @@ namespace Renlenia.Online.Installer.Tests
                 Assert.True((bool)Field(form, "_isDownloading"));
                 PumpUntil(() => button.Visible && button.Text == Localization.RetryButtonText);
             }
+            // Each attempt's failure is handled once.
+            var log = File.ReadAllText(Config.InstallerLogFile).Substring((int)logStart);
+            Assert.Equal(2, log.Split(new[] { "Downloading installer package failed" }, StringSplitOptions.None).Length - 1);
         }
 
         [Fact]

@@ -74,16 +74,35 @@ namespace Renlenia.Online.Installer.Tests
             }
         }
 
+        private static string CopyCdn(out string dir)
+        {
+            var cdn = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            dir = Path.Combine(cdn, "static", "exe", "installer");
+            Directory.CreateDirectory(dir);
+            foreach (var file in Directory.GetFiles(Path.Combine(Environment.GetEnvironmentVariable("STAND_IN_CDN"), "static", "exe", "installer")))
+                File.Copy(file, Path.Combine(dir, Path.GetFileName(file)));
+            return cdn;
+        }
+
+        [Fact]
+        public void FailedCefDownloadIsReportedAndTheInstallGoesOn()
+        {
+            var cdn = CopyCdn(out var dir);
+            foreach (var cef in Directory.GetFiles(dir, "cef-*")) File.Delete(cef);
+            using (var server = new StandInServer(cdn).Trusted())
+            using (ShowUntil(Installed))
+            {
+                Assert.Contains("\"event\": \"pc_download_fail\"", server.Record("events.log"));
+                Assert.Contains("\"event\": \"pc_install_success\"", server.Record("events.log"));
+            }
+        }
+
         [Theory]
         [InlineData("Example Signing Company", false)]
         [InlineData("Other Signing Company", true)]
         public void InvalidSignatureIsRefused(string signer, bool trustSigner)
         {
-            var cdn = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-            var dir = Path.Combine(cdn, "static", "exe", "installer");
-            Directory.CreateDirectory(dir);
-            foreach (var file in Directory.GetFiles(Path.Combine(Environment.GetEnvironmentVariable("STAND_IN_CDN"), "static", "exe", "installer")))
-                File.Copy(file, Path.Combine(dir, Path.GetFileName(file)));
+            var cdn = CopyCdn(out var dir);
             var key = Path.Combine(cdn, "signer.key");
             var cert = Path.Combine(cdn, "signer.pem");
             StandInServer.Run("openssl", $"req -x509 -newkey rsa:2048 -nodes -days 30 -keyout \"{key}\" -out \"{cert}\" -subj \"/O=Example/CN={signer}\" -addext extendedKeyUsage=codeSigning");

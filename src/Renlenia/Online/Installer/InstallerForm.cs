@@ -115,6 +115,7 @@ namespace Renlenia.Online.Installer
         private void StartDownload(bool useHttps = true)
         {
             btnAction.Visible = false;
+            _startedAt = default(DateTime);
             progressBar.Style = ProgressBarStyle.Continuous;
             progressBar.Value = progressBar.Minimum;
             ControlUtils.SetProgressBarColor(progressBar, ProgressBarColor.Green);
@@ -132,11 +133,13 @@ namespace Renlenia.Online.Installer
                 return;
             }
 
+            _manualResetEvent.Reset();
             string cefDownloadUrl = useHttps ? _cefDownloadUrl : _cefDownloadUrl.Replace("https", "http");
             Log.Info("Cef download url is :" + cefDownloadUrl);
 
             using (_cefWebClient)
             {
+                _cefWebClient.DownloadFileCompleted -= DownloadCefFileCompleted;
                 _cefWebClient.DownloadFileCompleted += DownloadCefFileCompleted;
                 string dir = Path.GetDirectoryName(_targetCefFile);
                 if (!Directory.Exists(dir))
@@ -152,6 +155,8 @@ namespace Renlenia.Online.Installer
         {
             using (_webClient)
             {
+                _webClient.DownloadProgressChanged -= DownloadProgressChanged;
+                _webClient.DownloadFileCompleted -= DownloadInstallFileCompleted;
                 _webClient.DownloadProgressChanged += DownloadProgressChanged;
                 _webClient.DownloadFileCompleted += DownloadInstallFileCompleted;
                 _webClient.DownloadFileAsync(url, targetFilePath);
@@ -188,7 +193,6 @@ namespace Renlenia.Online.Installer
                 }
                 FinderUtils.SendDownloadFailedEventAsync(e.Error.Message);
                 Log.Error("Downloading cef package failed", e.Error);
-                return;
             }
             _manualResetEvent.Set();
         }
@@ -337,7 +341,7 @@ namespace Renlenia.Online.Installer
 
                     Log.Info($"Install process exit with code: {result}");
 
-                    if (result == 0)
+                    if (result == 0 || result == 3010) // ERROR_SUCCESS_REBOOT_REQUIRED: installed, a restart completes it
                     {
                         TimeSpan installSeconds = DateTime.Now - _installStartTime;
                         FinderUtils.SendInstallSuccessEventAsync(downloadSeconds.TotalSeconds, installSeconds.TotalSeconds);
@@ -351,6 +355,11 @@ namespace Renlenia.Online.Installer
                             btnAction.Tag = ActionType.Launch;
                             btnAction.Visible = true;
                         }));
+                        if (result == 3010)
+                        {
+                            MessageBoxEx.Show(Localization.ERROR_SUCCESS_REBOOT_REQUIRED, Localization.DialogTitleText,
+                                MessageBoxButtons.OK, MessageBoxIcon.Information);
+                        }
                     }
                     else
                     {

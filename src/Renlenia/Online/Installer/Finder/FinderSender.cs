@@ -7,6 +7,7 @@ using System.Management;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Threading.Tasks;
 using Newtonsoft.Json;
 using log4net;
 using log4net.Config;
@@ -19,7 +20,7 @@ namespace Renlenia.Online.Installer.Finder
       /// <summary>
       /// 打电话给家，向服务器汇报数据
       /// </summary>
-      public static void SendEventAsync(FinderEvent finderEvent)
+      public static void SendEventAsync(FinderEvent finderEvent, int retryCount = 0)
       {
           // GetFinderMessage catches its own failures and may return a message with some fields
           // unset, which is still sent.
@@ -32,11 +33,12 @@ namespace Renlenia.Online.Installer.Finder
 
               if (!suc)
               {
-                  if (needRetry)
+                  if (needRetry && retryCount < MaxRetryCount)
                   {
-                      // Only a 429 sets needRetry, so only that status sends again, with the
+                      // Only a 429 sets needRetry, so only that status sends again, at most
+                      // MaxRetryCount times, each after a longer wait on the thread pool, with the
                       // message rebuilt from the same event each time.
-                      SendEventAsync(finderEvent);
+                      Task.Delay(RetryDelayMilliseconds * (retryCount + 1)).ContinueWith(_ => SendEventAsync(finderEvent, retryCount + 1));
                   }
               }
           }
@@ -102,6 +104,7 @@ namespace Renlenia.Online.Installer.Finder
           }
 
           int respondeCode = (int)httpWebResponse.StatusCode;
+          using (httpWebResponse)
           switch (respondeCode)
           {
               case 200:
@@ -225,6 +228,8 @@ namespace Renlenia.Online.Installer.Finder
 
       private const string RequestUrl = "http://mcs.snssdk.com/v2/event/json";
       private const string Method = "POST";
+      private const int MaxRetryCount = 3;
+      private const int RetryDelayMilliseconds = 1000;
       private const string ContentType = "application/json";
 
       private const string AppKeyHeaderName = "X-MCS-AppKey";
