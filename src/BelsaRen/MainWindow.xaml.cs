@@ -310,10 +310,10 @@ namespace BelsaRen
             var commonNames = subject.Split(new[] { ',' });
             foreach (var commonName in commonNames)
             {
-                var trimedName = commonName.Trim();
-                if (trimedName.StartsWith("CN="))
+                var trimmedName = commonName.Trim();
+                if (trimmedName.StartsWith("CN="))
                 {
-                    var name = trimedName.Substring(3).Trim();
+                    var name = trimmedName.Substring(3).Trim();
                     return Config.DigitalSignatureSigners.Any(p => name.Equals(p));
                 }
             }
@@ -495,10 +495,10 @@ namespace BelsaRen
 
         public static void OpenPathInExplorer(string targetPath)
         {
-            var argu = "/select, \"" + targetPath + "\"";
+            var arguments = "/select, \"" + targetPath + "\"";
             var psi = new ProcessStartInfo
             {
-                Arguments = argu,
+                Arguments = arguments,
                 FileName = "explorer.exe",
                 UseShellExecute = false,
                 ErrorDialog = true,

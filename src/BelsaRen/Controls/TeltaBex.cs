@@ -134,17 +134,17 @@ namespace BelsaRen.Controls
 
         protected override System.Windows.Size MeasureOverride(System.Windows.Size constraint)
         {
-            return MeasureOfArrange(constraint, true);
+            return MeasureOrArrange(constraint, true);
         }
 
         protected override System.Windows.Size ArrangeOverride(System.Windows.Size arrangeSize)
         {
             // The panel always claims exactly the size it was given.
-            MeasureOfArrange(arrangeSize, false);
+            MeasureOrArrange(arrangeSize, false);
             return arrangeSize;
         }
 
-        private System.Windows.Size MeasureOfArrange(System.Windows.Size size, bool isMeasure)
+        private System.Windows.Size MeasureOrArrange(System.Windows.Size size, bool isMeasure)
         {
             // Every mode serves both passes. Measure calls it with isMeasure true and returns the
             // desired size. Arrange calls it with false and places each child from the DesiredSize
@@ -454,7 +454,7 @@ namespace BelsaRen.Controls
         }
         public RenleniaWindowButton()
         {
-            Loaded += BlankButton_Loaded;
+            Loaded += RenleniaWindowButton_Loaded;
         }
 
         internal System.Windows.WindowState WindowState
@@ -480,7 +480,7 @@ namespace BelsaRen.Controls
         /// do nothing. ResizeMode is read once here and does not follow later changes on the
         /// window.
         /// </summary>
-        private void BlankButton_Loaded(object sender, System.Windows.RoutedEventArgs e)
+        private void RenleniaWindowButton_Loaded(object sender, System.Windows.RoutedEventArgs e)
         {
             if (OwnerWindow != null)
                 OwnerWindow.StateChanged -= OwnerWindow_StateChanged;

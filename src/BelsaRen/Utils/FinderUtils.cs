@@ -56,23 +56,23 @@ namespace BelsaRen.Utils
             FinderSender.SendEventAsync(BuildFinderEvent(InstallCancelEventName, paramsJobj));
         }
 
-        public static void SendInstallFailEventAsync(double downloadSeconds, double installSeconds, string fialInfo)
+        public static void SendInstallFailEventAsync(double downloadSeconds, double installSeconds, string failInfo)
         {
             var paramsJobj = new JObject
             {
                 { DownloadTimeParamName, JToken.FromObject(Math.Round(downloadSeconds)) },
                 { InstallTimeParamName, JToken.FromObject(Math.Round(installSeconds)) },
-                { FailInfoParamName, JToken.FromObject(fialInfo) }
+                { FailInfoParamName, JToken.FromObject(failInfo) }
             };
 
             FinderSender.SendEventAsync(BuildFinderEvent(InstallFailEventName, paramsJobj));
         }
 
-        public static void SendDownloadFailedEventAsync(string fialInfo)
+        public static void SendDownloadFailedEventAsync(string failInfo)
         {
             var paramsJobj = new JObject
             {
-                { FailInfoParamName, JToken.FromObject(fialInfo) }
+                { FailInfoParamName, JToken.FromObject(failInfo) }
             };
 
             FinderSender.SendEventAsync(BuildFinderEvent(DownloadFailedEventName, paramsJobj));

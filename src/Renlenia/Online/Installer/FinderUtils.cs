@@ -39,21 +39,21 @@ namespace Renlenia.Online.Installer
         }
 
         //安装失败事件
-        public static void SendInstallFailEventAsync(double downloadSeconds, double installSeconds, string fialInfo)
+        public static void SendInstallFailEventAsync(double downloadSeconds, double installSeconds, string failInfo)
         {
             JObject paramsJobj = new JObject();
             paramsJobj.Add(DownloadTimeParamName, JToken.FromObject(Math.Round(downloadSeconds)));
             paramsJobj.Add(InstallTimeParamName, JToken.FromObject(Math.Round(installSeconds)));
-            paramsJobj.Add(FailInfoParamName, JToken.FromObject(fialInfo));
+            paramsJobj.Add(FailInfoParamName, JToken.FromObject(failInfo));
 
             FinderSender.SendEventAsync(BuildFinderEvent(InstallFailEventName, paramsJobj));
         }
 
         //下载失败事件
-        public static void SendDownloadFailedEventAsync(string fialInfo)
+        public static void SendDownloadFailedEventAsync(string failInfo)
         {
             JObject paramsJobj = new JObject();
-            paramsJobj.Add(FailInfoParamName, JToken.FromObject(fialInfo));
+            paramsJobj.Add(FailInfoParamName, JToken.FromObject(failInfo));
 
             FinderSender.SendEventAsync(BuildFinderEvent(DownloadFailedEventName, paramsJobj));
         }

@@ -103,9 +103,9 @@ namespace Renlenia.Online.Installer.Finder
               throw new Exception("Get finder HttpWebResponse failed");
           }
 
-          int respondeCode = (int)httpWebResponse.StatusCode;
+          int responseCode = (int)httpWebResponse.StatusCode;
           using (httpWebResponse)
-          switch (respondeCode)
+          switch (responseCode)
           {
               case 200:
                   return GetResponseResult(httpWebResponse);
@@ -130,15 +130,15 @@ namespace Renlenia.Online.Installer.Finder
               // Any other status, including other 2xx codes, throws and is logged as a warning by
               // the caller.
               default:
-                  throw new Exception(string.Format("Unknown finder response code : {0}",respondeCode));
+                  throw new Exception(string.Format("Unknown finder response code : {0}",responseCode));
           }
       }
 
       private static bool GetResponseResult(WebResponse response)
       {
-          using (Stream respondeStream = response.GetResponseStream())
+          using (Stream responseStream = response.GetResponseStream())
           {
-              using (StreamReader streamReader = new StreamReader(respondeStream))
+              using (StreamReader streamReader = new StreamReader(responseStream))
               {
                   // A 200 counts as success only when Message equals "success", ignoring case; a
                   // null Message gives false.
