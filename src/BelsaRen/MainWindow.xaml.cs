@@ -104,7 +104,7 @@ namespace BelsaRen
             _shouldDeployWebView2 = !WebView2Utils.IsWebView2Available();
             if (_shouldDeployWebView2)
             {
-                Log.Info($"Start to download fixed WebView2 runtime.");
+                Log.Info("Start to download fixed WebView2 runtime.");
                 DownloadWebView2Runtime();
             }
         }
@@ -190,7 +190,7 @@ namespace BelsaRen
                 _isDeployingWebView2 = false;
                 _manualResetEvent.Set();
                 FinderUtils.SendDownloadFailedEventAsync($"Downloading WebView2 failed: {e.Error.Message}");
-                Log.Error($"Downloading WebView2 Runtime failed", e.Error);
+                Log.Error("Downloading WebView2 Runtime failed", e.Error);
             }
             else
             {
@@ -260,7 +260,7 @@ namespace BelsaRen
         {
             if (e.Error != null)
             {
-                DisplayErrorStatus(string.Format(Localization.UnableVerifySignature));
+                DisplayErrorStatus(Localization.UnableVerifySignature);
                 Log.Warn("Unable to verify signature", e.Error);
                 _downloadStopwatch.Stop();
                 FinderUtils.SendInstallFailEventAsync(_downloadStopwatch.Elapsed.TotalSeconds, 0, "Unable to verify signature.");
@@ -279,7 +279,7 @@ namespace BelsaRen
             }
             else
             {
-                DisplayErrorStatus(string.Format(Localization.SignatureNotValid));
+                DisplayErrorStatus(Localization.SignatureNotValid);
                 Log.Warn("The downloaded file does not have a valid signature.");
                 _downloadStopwatch.Stop();
                 FinderUtils.SendInstallFailEventAsync(_downloadStopwatch.Elapsed.TotalSeconds, 0, "The downloaded file does not have a valid signature.");
@@ -446,7 +446,7 @@ namespace BelsaRen
             }
         }
 
-        private void action_btn_Click(object sender, System.EventArgs e)
+        private void action_btn_Click(object sender, EventArgs e)
         {
             if (!(btnAction.Tag is ActionType tag))
                 return;

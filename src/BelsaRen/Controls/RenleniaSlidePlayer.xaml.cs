@@ -131,7 +131,7 @@ namespace BelsaRen.Controls
             var partDisplayControl = renleniaSlidePlayer.PART_DisplayControl;
 
             // True keeps the display in the first row; false lets it span the indicator row too.
-            Grid.SetRowSpan(partDisplayControl, e.NewValue is bool && (bool)e.NewValue ? 1 : 2);
+            Grid.SetRowSpan(partDisplayControl, e.NewValue is bool showWizard && showWizard ? 1 : 2);
         }
 
         private static void IntervalChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)

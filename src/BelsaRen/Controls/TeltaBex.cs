@@ -37,40 +37,39 @@ namespace BelsaRen.Controls
             DefaultStyleKeyProperty.OverrideMetadata(typeof(RenleniaLayout),
                 new System.Windows.FrameworkPropertyMetadata(typeof(RenleniaLayout)));
         }
-        public RenleniaLayout() { }
 
         [System.ComponentModel.Category("RenleniaLayout")]
         public NutLayoutMode Mode
         {
-            get { return (NutLayoutMode)base.GetValue(ModeProperty); }
+            get { return (NutLayoutMode)GetValue(ModeProperty); }
             set { SetValue(ModeProperty, value); }
         }
 
         [System.ComponentModel.Category("RenleniaLayout")]
         public double Size
         {
-            get { return (double)base.GetValue(SizeProperty); }
+            get { return (double)GetValue(SizeProperty); }
             set { SetValue(SizeProperty, value); }
         }
 
         [System.ComponentModel.Category("RenleniaLayout")]
         public double Space
         {
-            get { return (double)base.GetValue(SpaceProperty); }
+            get { return (double)GetValue(SpaceProperty); }
             set { SetValue(SpaceProperty, value); }
         }
 
         [System.ComponentModel.Category("RenleniaLayout")]
         public int Column
         {
-            get { return (int)base.GetValue(ColumnProperty); }
+            get { return (int)GetValue(ColumnProperty); }
             set { SetValue(ColumnProperty, value); }
         }
 
         [System.ComponentModel.Category("RenleniaLayout")]
         public int MaxColumn
         {
-            get { return (int)base.GetValue(MaxColumnProperty); }
+            get { return (int)GetValue(MaxColumnProperty); }
             set { SetValue(MaxColumnProperty, value); }
         }
 
@@ -118,7 +117,7 @@ namespace BelsaRen.Controls
         private int GetColumn(double width)
         {
             double columns = Column > 0 ? Column : (width + GetSpace()) / (GetSize() + GetSpace());
-            return (int)System.Math.Min(System.Math.Max(columns, 1d), (double)MaxColumn);
+            return (int)System.Math.Min(System.Math.Max(columns, 1d), MaxColumn);
         }
 
         /// <summary>
@@ -433,7 +432,6 @@ namespace BelsaRen.Controls
     }
     public class SlideCollection : System.Collections.ObjectModel.ObservableCollection<System.Windows.FrameworkElement>
     {
-        public SlideCollection() { }
     }
     public class RenleniaWindowButton : System.Windows.Controls.Control
     {
@@ -594,7 +592,6 @@ namespace BelsaRen.Controls.Binder
     [System.Diagnostics.DebuggerNonUserCode]
     public abstract class CommandBase : System.Windows.Input.ICommand
     {
-        protected CommandBase() { }
         public abstract bool CanExecute(object parameter);
         public abstract void Execute(object parameter);
         /// <summary>

@@ -269,7 +269,7 @@ namespace BelsaRen.Finder
             }
             catch (Exception e)
             {
-                Log.Info($"Unable to read smBIOS UUID", e);
+                Log.Info("Unable to read smBIOS UUID", e);
             }
 
             return string.Empty;
@@ -294,7 +294,7 @@ namespace BelsaRen.Finder
             }
             catch (Exception e)
             {
-                Log.Warn($"Failed to GetLocalUserUniqueId", e);
+                Log.Warn("Failed to GetLocalUserUniqueId", e);
             }
 
             return string.Empty;

@@ -235,7 +235,6 @@ namespace Renlenia.Online.Installer
             progressBar.Value = e.ProgressPercentage;
 
             double speed = 0;
-            string downloadSpeedStr;
             if (_startedAt == default(DateTime))
             {
                 _startedAt = DateTime.Now;
@@ -248,7 +247,7 @@ namespace Renlenia.Online.Installer
                     speed = e.BytesReceived / ts.TotalSeconds;
                 }
             }
-            downloadSpeedStr = speed.ToShortFormatSize();
+            string downloadSpeedStr = speed.ToShortFormatSize();
 
             DisplayNormalStatus(string.Format(Localization.ProgressDownloadingText,
                     e.ProgressPercentage, downloadSpeedStr));
@@ -258,7 +257,7 @@ namespace Renlenia.Online.Installer
         {
             if (e.Error != null)
             {
-                DisplayErrorStatus(string.Format(Localization.UnableVerifySignature));
+                DisplayErrorStatus(Localization.UnableVerifySignature);
                 Log.Warn("Unable to verify signature", e.Error);
                 TimeSpan downloadSeconds = DateTime.Now - _downloadStartTime;
                 FinderUtils.SendInstallFailEventAsync(downloadSeconds.TotalSeconds, 0.0, "Unable to verify signature.");
@@ -274,7 +273,7 @@ namespace Renlenia.Online.Installer
             }
             else
             {
-                DisplayErrorStatus(string.Format(Localization.SignatureNotValid));
+                DisplayErrorStatus(Localization.SignatureNotValid);
                 Log.Warn("The downloaded file does not have a valid signature.");
                 FinderUtils.SendInstallFailEventAsync((DateTime.Now - _downloadStartTime).TotalSeconds, 0.0, "The downloaded file does not have a valid signature.");
                 btnAction.Visible = true;
@@ -321,7 +320,7 @@ namespace Renlenia.Online.Installer
                 TimeSpan downloadSeconds = DateTime.Now - _downloadStartTime;
                 _installStartTime = DateTime.Now;
 
-                using (Process process = System.Diagnostics.Process.Start(
+                using (Process process = Process.Start(
                     new ProcessStartInfo
                     {
                         Arguments = "/qn /Le \"" + Config.InstallErrorLogFile + "\"",
@@ -421,10 +420,9 @@ namespace Renlenia.Online.Installer
 
         private void action_btn_Click(object sender, EventArgs e)
         {
-            var actionType = btnAction.Tag;
-            if (actionType is ActionType)
+            if (btnAction.Tag is ActionType actionType)
             {
-                switch ((ActionType)actionType)
+                switch (actionType)
                 {
                     case ActionType.Launch:
                         {
@@ -477,10 +475,9 @@ namespace Renlenia.Online.Installer
             if (fileDialog.ShowDialog() == DialogResult.OK)
             {
                 string targetPath = fileDialog.FileName;
-                var fileSystemName = null as string;
 
                 var fastZip = new FastZip();
-                fastZip.CreateZip(targetPath, Config.LogsDir, recurse: true, fileFilter: fileSystemName);
+                fastZip.CreateZip(targetPath, Config.LogsDir, recurse: true, fileFilter: null);
 
                 OpenPathInExplorer(targetPath);
             }

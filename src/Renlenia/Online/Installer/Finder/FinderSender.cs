@@ -52,8 +52,7 @@ namespace Renlenia.Online.Installer.Finder
       {
           needRetry = false;
 
-          HttpWebRequest webRequest;
-          webRequest = WebRequest.Create(RequestUrl) as HttpWebRequest;
+          HttpWebRequest webRequest = WebRequest.Create(RequestUrl) as HttpWebRequest;
           if (webRequest == null)
           {
               throw new InvalidOperationException(
@@ -203,13 +202,13 @@ namespace Renlenia.Online.Installer.Finder
               }
               using (ManagementClass systemProduct = new ManagementClass(UuidCategory))
               {
-                  foreach (ManagementBaseObject  managementBaseObject in systemProduct.GetInstances())
+                  foreach (ManagementBaseObject managementBaseObject in systemProduct.GetInstances())
                   {
                       using (managementBaseObject)
                       {
                           string uuid = managementBaseObject[UuidProperty] as string;
                           // The first instance with a non-empty UUID wins.
-                          if (uuid != null && !string.IsNullOrEmpty(uuid))
+                          if (!string.IsNullOrEmpty(uuid))
                           {
                               return deviceId = uuid;
                           }
